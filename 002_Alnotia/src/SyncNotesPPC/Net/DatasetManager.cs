@@ -501,10 +501,10 @@ namespace Alnotia.SyncNotesPPC.Net
 				// replaced DataSet is not picked up by this cached view.
 				DataTable dt = this.masterDS.Tables["Notes"];
 				this.currentView = new SNDataView(dt);
-				// Notes marked ToBeDeleted stay in the table for the sync server but are hidden
-				// from the bound list; for example, a note set to ToBeDeleted by DeleteNote
+				// Notes marked Deleted stay in the table for the sync server but are hidden
+				// from the bound list; for example, a note set to Deleted by DeleteNote
 				// vanishes from the view at once.
-				this.currentView.RowFilter = "state <> " + (int)SyncStates.ToBeDeleted;
+				this.currentView.RowFilter = "state <> " + (int)SyncStates.Deleted;
 			}
 			// The sort string uses DataView syntax, such as a column name followed by ASC or DESC.
 			this.currentView.Sort = sortorder;
@@ -658,9 +658,9 @@ namespace Alnotia.SyncNotesPPC.Net
 			newRow[this.dcNoteText] = noteText;
 			newRow[this.dcNoteColour] = (int)nc;
 			newRow[this.dcTimestamp] = Sync.SyncManager.GetCurrentServerTime();
-			// New notes start as ToBeCreated, and SaveNote leaves that state as it is, so an edit
+			// New notes start as New, and SaveNote leaves that state as it is, so an edit
 			// before the first sync still creates the note.
-			newRow[this.dcState] = (int)SyncStates.ToBeCreated;
+			newRow[this.dcState] = (int)SyncStates.New;
 			dt.Rows.Add(newRow);
 			// Every change is written to disk straight away.
 			this.Save();
@@ -713,7 +713,7 @@ namespace Alnotia.SyncNotesPPC.Net
 
 				// If this note was already synced, change state to modified
 				int oldState = (int)foundRow[this.dcState];
-				// Only Synced moves to Modified; ToBeCreated and ToBeDeleted keep their state so
+				// Only Synced moves to Modified; New and Deleted keep their state so
 				// the server action stays the same.
 				if((int)SyncStates.Synced == oldState)
 				{
@@ -735,7 +735,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			if(null != foundRow)
 			{
 				// Just mark for deleted
-				foundRow[this.dcState] = (int)SyncStates.ToBeDeleted;
+				foundRow[this.dcState] = (int)SyncStates.Deleted;
 			}
 			// Save runs even when no row matched.
 			this.Save();	

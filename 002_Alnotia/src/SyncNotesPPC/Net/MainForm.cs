@@ -918,9 +918,9 @@ namespace Alnotia.SyncNotesPPC.Net
 						// the online account.
 						noteRow["Timestamp"]=Sync.SyncManager.GetCurrentServerTime();
 						SyncStates state = (SyncStates)noteRow["State"];
-						// Only a Synced row moves to Changed; rows in any other state keep it.
+						// Only a Synced row moves to Modified; rows in any other state keep it.
 						if(state == SyncStates.Synced)
-							noteRow["State"]= (int)SyncStates.Changed;
+							noteRow["State"]= (int)SyncStates.Modified;
 						dsm.Save();
 					}
 				}

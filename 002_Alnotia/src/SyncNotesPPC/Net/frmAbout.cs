@@ -73,7 +73,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			// The Options getter creates a default row if none exists, so this shows "None" before
 			// an account is set.
 			this.lblCurAct.Text = "Current Account: " + MainForm.DatasetManager.Options["Email"].ToString();
-			// The count includes notes marked ToBeDeleted, since it reads the table and not the
+			// The count includes notes marked Deleted, since it reads the table and not the
 			// filtered view.
 			this.lblNumNotes.Text = "Number of notes in memory: " + MainForm.DatasetManager.MasterDataSet.Tables["Notes"].Rows.Count;
 			this.lblVersion.Text = "Version: 1.1 - PRE";

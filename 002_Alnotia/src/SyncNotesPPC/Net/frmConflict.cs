@@ -483,13 +483,13 @@ namespace Alnotia.SyncNotesPPC.Net {
 
                         if (noteRow != null) {
                             // Conflict and Delete both remove the local note. Any other result
-                            // overwrites it with the chosen values and marks it Synchronized.
+                            // overwrites it with the chosen values and marks it Synced.
                             if (syncResults[i] != SyncResults.Conflict && syncResults[i] != SyncResults.Delete) {
                                 noteRow["NoteTitle"] = resolved["NoteTitle"];
                                 noteRow["NoteText"] = resolved["NoteText"];
                                 noteRow["NoteColour"] = resolved["NoteColour"];
                                 noteRow["Timestamp"] = resolved["Timestamp"];
-                                noteRow["State"] = SyncStates.Synchronized;
+                                noteRow["State"] = SyncStates.Synced;
                             } else {
                                 noteRow.Delete();
                             }
