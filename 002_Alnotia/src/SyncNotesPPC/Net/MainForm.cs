@@ -414,6 +414,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.toolBar.Buttons.Add(this.tbtnSync);
 			this.toolBar.Buttons.Add(this.tbtnOptions);
 			this.toolBar.ImageList = this.ilToolbar;
+			this.toolBar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.toolBar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBar_ButtonClick);
 			// 
 			// tbtnNew
