@@ -241,6 +241,7 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 					XmlDocument response = new XmlDocument();
 					response.XmlResolver = null;
 					response.Load(responseStream);
+					responseStream.Close();
 					XmlNodeList hints = response.GetElementsByTagName("hint");
 					XmlNodeList exceptionType = response.GetElementsByTagName("type");
 					if (exceptionType.Count > 0) 
@@ -342,6 +343,7 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 			XmlDocument response = new XmlDocument();
 			response.XmlResolver = null;
 			response.Load(input);
+			input.Close();
 
 			if (bool.Parse(response.DocumentElement.GetAttribute("success"))) 
 			{

@@ -298,28 +298,28 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 		private XmlDocument GetRequestDocument() 
 		{
 			XmlDocument doc = new XmlDocument();
-			XmlElement root = doc.CreateElement("SyncRequest", "http://alnotia.com/SyncNotes/SyncRequest.xsd");
+			XmlElement root = doc.CreateElement("SyncRequest", "http://schemas.example/SyncNotes/SyncRequest.xsd");
 			doc.AppendChild(root);
-			root.SetAttribute("dataNamespace", "http://alnotia.com/SyncNotes/NoteDataSchema.xsd");
+			root.SetAttribute("dataNamespace", "http://schemas.example/SyncNotes/NoteDataSchema.xsd");
 			root.SetAttribute("lastSyncTime", DTConverter.ToString(SyncManager.LastSyncTime));
-			XmlElement initial = doc.CreateElement("initialRequest", "http://alnotia.com/SyncNotes/SyncRequest.xsd");
+			XmlElement initial = doc.CreateElement("initialRequest", "http://schemas.example/SyncNotes/SyncRequest.xsd");
 			root.AppendChild(initial);
 			foreach(DataRow row in notes.Rows) 
 			{
 				Application.DoEvents();
-				XmlElement itm = doc.CreateElement("item", "http://alnotia.com/SyncNotes/SyncRequest.xsd");
-				SyncStates state = (SyncStates) row[0];
-				Guid guidd = new Guid(new GuidEx(Convert.ToString(row[1])).ToByteArray());
+				XmlElement itm = doc.CreateElement("item", "http://schemas.example/SyncNotes/SyncRequest.xsd");
+				SyncStates state = (SyncStates) row["State"];
+				Guid guidd = new Guid(new GuidEx(Convert.ToString(row["NoteGUID"])).ToByteArray());
 				itm.SetAttribute("id", XmlConvert.ToString(guidd));
 				itm.SetAttribute("state", state.ToString());
-				itm.SetAttribute("timestamp", DTConverter.ToString(new DateTime((long) row[2])));
+				itm.SetAttribute("timestamp", DTConverter.ToString(new DateTime((long) row["Timestamp"])));
 				if(state == SyncStates.New || state == SyncStates.Modified) 
 				{
-					XmlElement dataelem = doc.CreateElement("data", "http://alnotia.com/SyncNotes/SyncRequest.xsd");
-					XmlElement notedata = doc.CreateElement("note", "http://alnotia.com/SyncNotes/NoteDataSchema.xsd");
-					notedata.SetAttribute("title", (string) row[3]);
-					notedata.SetAttribute("text", (string) row[4]);
-					notedata.SetAttribute("colour", ((NoteColour)(int) row[5]).ToString());
+					XmlElement dataelem = doc.CreateElement("data", "http://schemas.example/SyncNotes/SyncRequest.xsd");
+					XmlElement notedata = doc.CreateElement("note", "http://schemas.example/SyncNotes/NoteDataSchema.xsd");
+					notedata.SetAttribute("title", (string) row["NoteTitle"]);
+					notedata.SetAttribute("text", (string) row["NoteText"]);
+					notedata.SetAttribute("colour", ((NoteColour)(int) row["NoteColour"]).ToString());
 					dataelem.AppendChild(notedata);
 					itm.AppendChild(dataelem);
 				}
