@@ -36,6 +36,35 @@ namespace SyncNotes.Tests
 			return main;
 		}
 
+		/// <summary>
+		/// Two devices on one account with the notes one and two, synchronized; the second changes
+		/// its notes and synchronizes; then the first device starts again, as it was.
+		/// </summary>
+		private static MainForm FirstDeviceAfterTheSecondChanged(Action<MainForm> change)
+		{
+			App.Seed("a@b.example", "one", "two");
+			MainForm main = App.Start();
+			NotesServiceProcess.Synchronize(main);
+			main.Close();
+			string first = File.ReadAllText(App.NotesFile);
+
+			App.Seed("a@b.example");
+			main = App.Start();
+			NotesServiceProcess.Synchronize(main);
+			change(main);
+			NotesServiceProcess.Synchronize(main);
+			main.Close();
+
+			App.SetStatic(typeof(MainForm), "dsm", null);
+			File.WriteAllText(App.NotesFile, first);
+			return App.Start();
+		}
+
+		private static Guid Id(string title)
+		{
+			return new Guid((string)Note(title)["NoteGUID"]);
+		}
+
 		[Fact]
 		public void SynchronizeCarriesNotesToAnotherDevice()
 		{
@@ -76,23 +105,12 @@ namespace SyncNotes.Tests
 		[Fact]
 		public void ADeleteTravelsToTheOtherDevice()
 		{
-			App.Seed("a@b.example", "one", "two");
-			MainForm main = App.Start();
-			NotesServiceProcess.Synchronize(main);
-			main.Close();
-			string second = File.ReadAllText(App.NotesFile);
-
-			App.Seed("a@b.example");
-			main = App.Start();
-			NotesServiceProcess.Synchronize(main);
-			MainForm.DatasetManager.DeleteNote(new Guid((string)Note("one")["NoteGUID"]));
-			NotesServiceProcess.Synchronize(main);
-			Assert.Null(Note("one"));
-			main.Close();
-
-			App.SetStatic(typeof(MainForm), "dsm", null);
-			File.WriteAllText(App.NotesFile, second);
-			main = App.Start();
+			MainForm main = FirstDeviceAfterTheSecondChanged(second =>
+			{
+				MainForm.DatasetManager.DeleteNote(Id("one"));
+				NotesServiceProcess.Synchronize(second);
+				Assert.Null(Note("one"));
+			});
 			NotesServiceProcess.Synchronize(main);
 			Assert.Equal(new[] { "two" }, App.Titles(main));
 			main.Close();
@@ -101,25 +119,13 @@ namespace SyncNotes.Tests
 		[Fact]
 		public void ConflictsResolveKeepingServerOrKeepingLocal()
 		{
-			App.Seed("a@b.example", "one", "two");
-			MainForm main = App.Start();
-			NotesServiceProcess.Synchronize(main);
-			main.Close();
-			string second = File.ReadAllText(App.NotesFile);
-
-			App.Seed("a@b.example");
-			main = App.Start();
-			NotesServiceProcess.Synchronize(main);
-			MainForm.DatasetManager.SaveNote(new Guid((string)Note("one")["NoteGUID"]), "one on server", null, -1);
-			MainForm.DatasetManager.SaveNote(new Guid((string)Note("two")["NoteGUID"]), "two on server", null, -1);
-			NotesServiceProcess.Synchronize(main);
-			main.Close();
-
-			App.SetStatic(typeof(MainForm), "dsm", null);
-			File.WriteAllText(App.NotesFile, second);
-			main = App.Start();
-			MainForm.DatasetManager.SaveNote(new Guid((string)Note("one")["NoteGUID"]), "one here", null, -1);
-			MainForm.DatasetManager.SaveNote(new Guid((string)Note("two")["NoteGUID"]), "two here", null, -1);
+			MainForm main = FirstDeviceAfterTheSecondChanged(second =>
+			{
+				MainForm.DatasetManager.SaveNote(Id("one"), "one on server", null, -1);
+				MainForm.DatasetManager.SaveNote(Id("two"), "two on server", null, -1);
+			});
+			MainForm.DatasetManager.SaveNote(Id("one"), "one here", null, -1);
+			MainForm.DatasetManager.SaveNote(Id("two"), "two here", null, -1);
 			string[] pages = new string[2];
 			bool pasteWithNoFocus = true;
 			Dialogs dialogs = new Dialogs(f =>
@@ -156,25 +162,13 @@ namespace SyncNotes.Tests
 		[Fact]
 		public void ANoteDeletedOnOneSideAndChangedOnTheOtherIsAConflict()
 		{
-			App.Seed("a@b.example", "one", "two");
-			MainForm main = App.Start();
-			NotesServiceProcess.Synchronize(main);
-			main.Close();
-			string second = File.ReadAllText(App.NotesFile);
-
-			App.Seed("a@b.example");
-			main = App.Start();
-			NotesServiceProcess.Synchronize(main);
-			MainForm.DatasetManager.DeleteNote(new Guid((string)Note("one")["NoteGUID"]));
-			MainForm.DatasetManager.SaveNote(new Guid((string)Note("two")["NoteGUID"]), "two on server", null, -1);
-			NotesServiceProcess.Synchronize(main);
-			main.Close();
-
-			App.SetStatic(typeof(MainForm), "dsm", null);
-			File.WriteAllText(App.NotesFile, second);
-			main = App.Start();
-			MainForm.DatasetManager.SaveNote(new Guid((string)Note("one")["NoteGUID"]), "one here", null, -1);
-			MainForm.DatasetManager.DeleteNote(new Guid((string)Note("two")["NoteGUID"]));
+			MainForm main = FirstDeviceAfterTheSecondChanged(second =>
+			{
+				MainForm.DatasetManager.DeleteNote(Id("one"));
+				MainForm.DatasetManager.SaveNote(Id("two"), "two on server", null, -1);
+			});
+			MainForm.DatasetManager.SaveNote(Id("one"), "one here", null, -1);
+			MainForm.DatasetManager.DeleteNote(Id("two"));
 			string[] server = new string[2];
 			Dialogs dialogs = new Dialogs(f =>
 			{
@@ -207,7 +201,7 @@ namespace SyncNotes.Tests
 			d.Options["Password"] = "wrong";
 			d.Save();
 			MainForm main = App.Start();
-			MainForm.DatasetManager.SaveNote(new Guid((string)Note("one")["NoteGUID"]), "unsaved", null, -1);
+			MainForm.DatasetManager.SaveNote(Id("one"), "unsaved", null, -1);
 			MainForm.DatasetManager.MasterDataSet.Tables["Notes"].Rows[0]["NoteTitle"] = "edited";
 			Dialogs dialogs = new Dialogs(Dialogs.OK);
 			using (dialogs)
