@@ -159,8 +159,10 @@ namespace SyncNotes.Tests
 			main.Close();
 		}
 
-		[Fact]
-		public void ANoteDeletedOnOneSideAndChangedOnTheOtherIsAConflict()
+		[Theory]
+		[InlineData(0, "two on server")]
+		[InlineData(1, "one here")]
+		public void ANoteDeletedOnOneSideAndChangedOnTheOtherIsAConflict(int keep, string left)
 		{
 			MainForm main = FirstDeviceAfterTheSecondChanged(second =>
 			{
@@ -176,7 +178,7 @@ namespace SyncNotes.Tests
 				{
 					TextBox title = App.Get<TextBox>(f, "txtServerTitle");
 					server[i] = title.Text + "|" + App.Get<TextBox>(f, "txtLocalTitle").Text;
-					App.Get<TabControl>(f, "tabControl1").SelectedIndex = 1;
+					App.Get<TabControl>(f, "tabControl1").SelectedIndex = keep;
 					App.Get<Button>(f, "btnNext").PerformClick();
 				}
 			}, Dialogs.OK);
@@ -186,11 +188,11 @@ namespace SyncNotes.Tests
 			}
 			Assert.Contains("Deleted/Archived on server|one here", server);
 			Assert.Contains("two on server|Deleted on client", server);
-			Assert.Equal(new[] { "one here" }, App.Titles(main));
+			Assert.Equal(new[] { left }, App.Titles(main));
 			main.Close();
 
 			main = SecondDevice("a@b.example", new Dialogs());
-			Assert.Equal(new[] { "one here" }, App.Titles(main));
+			Assert.Equal(new[] { left }, App.Titles(main));
 			main.Close();
 		}
 
