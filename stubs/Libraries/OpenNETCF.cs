@@ -72,7 +72,7 @@ namespace OpenNETCF.Drawing
 {
 	public enum ContentAlignment
 	{
-		TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight
+		MiddleCenter
 	}
 }
 
@@ -97,12 +97,9 @@ namespace OpenNETCF.Windows.Forms
 	{
 		public new OpenNETCF.Drawing.ContentAlignment ImageAlign
 		{
-			get { return (OpenNETCF.Drawing.ContentAlignment)Array.IndexOf(Aligns, base.ImageAlign); }
-			set { base.ImageAlign = Aligns[(int)value]; }
+			get { return (OpenNETCF.Drawing.ContentAlignment)Enum.Parse(typeof(OpenNETCF.Drawing.ContentAlignment), base.ImageAlign.ToString()); }
+			set { base.ImageAlign = (System.Drawing.ContentAlignment)Enum.Parse(typeof(System.Drawing.ContentAlignment), value.ToString()); }
 		}
-
-		private static readonly System.Drawing.ContentAlignment[] Aligns = (System.Drawing.ContentAlignment[])
-			Enum.GetValues(typeof(System.Drawing.ContentAlignment));
 	}
 
 	public class TextBoxEx : System.Windows.Forms.TextBox

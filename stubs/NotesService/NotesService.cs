@@ -84,58 +84,55 @@ namespace NotesService
 		public int Handle(string path, string query, string clientName, Stream body, out string response)
 		{
 			response = null;
-			lock (this)
+			try
 			{
+				if (clientName == null)
+				{
+					throw new Fault("BadClientException", "The request does not name its client");
+				}
+				string account = Authenticate(query);
+				if (account == null)
+				{
+					return 401;
+				}
+				XmlDocument request = new XmlDocument();
+				request.XmlResolver = null;
 				try
 				{
-					if (clientName == null)
-					{
-						throw new Fault("BadClientException", "The request does not name its client");
-					}
-					string account = Authenticate(query);
-					if (account == null)
-					{
-						return 401;
-					}
-					XmlDocument request = new XmlDocument();
-					request.XmlResolver = null;
-					try
-					{
-						request.Load(body);
-					}
-					catch (XmlException e)
-					{
-						throw new Fault("InvalidRequestException", e.Message);
-					}
-					if (request.DocumentElement.GetAttribute("dataNamespace") != DataNamespace)
-					{
-						throw new Fault("UnknownSyncObjectNamespaceException", "Unknown data namespace " + request.DocumentElement.GetAttribute("dataNamespace"));
-					}
-					if (path.EndsWith("/sync.sync"))
-					{
-						response = Sync(account, request.DocumentElement);
-					}
-					else if (path.EndsWith("/send.sync"))
-					{
-						response = Send(account, request.DocumentElement);
-					}
-					else
-					{
-						return 404;
-					}
+					request.Load(body);
 				}
-				catch (Fault f)
+				catch (XmlException e)
 				{
-					response = Write(w =>
-					{
-						w.WriteStartElement("Error", ResponseNamespace);
-						w.WriteElementString("hint", ResponseNamespace, f.Message);
-						w.WriteElementString("type", ResponseNamespace, f.Type);
-						w.WriteEndElement();
-					});
+					throw new Fault("InvalidRequestException", e.Message);
 				}
-				return 200;
+				if (request.DocumentElement.GetAttribute("dataNamespace") != DataNamespace)
+				{
+					throw new Fault("UnknownSyncObjectNamespaceException", "Unknown data namespace " + request.DocumentElement.GetAttribute("dataNamespace"));
+				}
+				if (path.EndsWith("/sync.sync"))
+				{
+					response = Sync(account, request.DocumentElement);
+				}
+				else if (path.EndsWith("/send.sync"))
+				{
+					response = Send(account, request.DocumentElement);
+				}
+				else
+				{
+					return 404;
+				}
 			}
+			catch (Fault f)
+			{
+				response = Write(w =>
+				{
+					w.WriteStartElement("Error", ResponseNamespace);
+					w.WriteElementString("hint", ResponseNamespace, f.Message);
+					w.WriteElementString("type", ResponseNamespace, f.Type);
+					w.WriteEndElement();
+				});
+			}
+			return 200;
 		}
 
 		/// <summary>The account named in q, base64 of {(user)}{(pass)}{(deviceid)}, or null when refused.</summary>
@@ -150,12 +147,12 @@ namespace NotesService
 					throw new FormatException();
 				}
 				m = Regex.Match(Encoding.UTF8.GetString(Convert.FromBase64String(q.Substring(2))), @"^\{\((.*)\)\}\{\((.*)\)\}\{\((.*)\)\}$", RegexOptions.Singleline);
+				if (!m.Success)
+				{
+					throw new FormatException();
+				}
 			}
 			catch (FormatException)
-			{
-				throw new Fault("InvalidRequestException", "The request carries no account");
-			}
-			if (!m.Success)
 			{
 				throw new Fault("InvalidRequestException", "The request carries no account");
 			}

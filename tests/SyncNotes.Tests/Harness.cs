@@ -71,8 +71,7 @@ namespace SyncNotes.Tests
 
 		public static object Call(object o, string method, params object[] args)
 		{
-			Type t = o as Type ?? o.GetType();
-			return t.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Invoke(o is Type ? null : o, args);
+			return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
 		}
 
 		public static void SetStatic(Type t, string field, object value)
