@@ -1,7 +1,8 @@
 // Replacement for the SyncNotes notes service, which can't be had: a small HTTP server that
 // speaks the protocol the client's SyncManager and Syncer use (sync.sync and send.sync, XML over
 // POST). Accounts are given on the command line and notes are kept in memory for its run; mail
-// for addresses that are not accounts is written to an outbox folder, as no mail server is here.
+// for addresses that are not accounts is written to an outbox folder, as no mail server is here;
+// addresses under the reserved .invalid domain can't be reached and are reported back.
 //
 //   mono NotesService.exe --port 8080 --account a@b.example:secret [--account ...] [--outbox DIR]
 using System;
@@ -394,7 +395,7 @@ namespace NotesService
 				{
 					notes[to][Guid.NewGuid()] = new Note { Title = note.Title, Text = note.Text, Colour = note.Colour, Changed = now };
 				}
-				else if (Address.IsMatch(to))
+				else if (Address.IsMatch(to) && !to.EndsWith(".invalid", StringComparison.OrdinalIgnoreCase))
 				{
 					Directory.CreateDirectory(outbox);
 					File.WriteAllText(Path.Combine(outbox, Guid.NewGuid() + ".eml"),

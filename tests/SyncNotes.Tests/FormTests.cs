@@ -68,7 +68,7 @@ namespace SyncNotes.Tests
 				App.Get<MenuItem>(f, "mnuSave").PerformClick();
 			}))
 			{
-				App.Toolbar(main, 0);
+				App.Toolbar(main, "tbtnNew");
 			}
 			Assert.False(cutWithNoFocus);
 			Assert.True(copyWithSelection);
@@ -133,6 +133,13 @@ namespace SyncNotes.Tests
 			string deviceid = (string)typeof(SyncManager).GetField("deviceid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 			Assert.Equal(deviceid, new Guid(File.ReadAllBytes(idFile)).ToString());
 			main.Close();
+
+			string unreadable = File.ReadAllText(App.NotesFile).Replace("one", "one & more");
+			File.WriteAllText(App.NotesFile, unreadable);
+			DatasetManager d = new DatasetManager();
+			d.Load();
+			d.Save();
+			Assert.Equal(unreadable, File.ReadAllText(App.NotesFile + ".bak"));
 		}
 
 		[Fact]

@@ -98,10 +98,10 @@ namespace SyncNotes.Tests
 			Application.DoEvents();
 		}
 
-		public static void Toolbar(MainForm main, int button)
+		public static void Toolbar(MainForm main, string button)
 		{
 			ToolBar bar = Get<ToolBar>(main, "toolBar");
-			Call(main, "toolBar_ButtonClick", bar, new ToolBarButtonClickEventArgs(bar.Buttons[button]));
+			Call(main, "toolBar_ButtonClick", bar, new ToolBarButtonClickEventArgs(Get<ToolBarButton>(main, button)));
 		}
 	}
 

@@ -32,17 +32,17 @@ namespace SyncNotes.Tests
 			Dialogs dialogs = new Dialogs(f =>
 			{
 				title = App.Get<TextBox>(f, "txtTitle").Text;
-				App.Get<TextBox>(f, "txtText").Text = "buy milk";
+				App.Get<TextBox>(f, "txtText").Text = "buy milk, café, 日本";
 				App.Get<MenuItem>(f, "mnuSave").PerformClick();
 			});
 			using (dialogs)
 			{
-				App.Toolbar(main, 0);
+				App.Toolbar(main, "tbtnNew");
 			}
 			Assert.Equal("Untitled", title);
 			Assert.Equal(new[] { "Untitled", "one" }, App.Titles(main));
 			Assert.Equal((int)SyncStates.New, Note("Untitled")["State"]);
-			Assert.Contains("buy milk", File.ReadAllText(App.NotesFile));
+			Assert.Contains("buy milk, café, 日本", File.ReadAllText(App.NotesFile));
 			main.Close();
 		}
 
@@ -66,7 +66,7 @@ namespace SyncNotes.Tests
 			Dialogs full = new Dialogs(Dialogs.OK);
 			using (full)
 			{
-				App.Toolbar(main, 0);
+				App.Toolbar(main, "tbtnNew");
 			}
 			Assert.StartsWith("You have exceeded the maximum number (200)", full.Shown[0]);
 
@@ -75,7 +75,7 @@ namespace SyncNotes.Tests
 			Dialogs noAccount = new Dialogs(Dialogs.No);
 			using (noAccount)
 			{
-				App.Toolbar(main, 0);
+				App.Toolbar(main, "tbtnNew");
 			}
 			Assert.Equal(1, noAccount.Shown.Count);
 			Assert.StartsWith("You require to configure your username and password", noAccount.Shown[0]);
@@ -98,7 +98,7 @@ namespace SyncNotes.Tests
 			}, Dialogs.Yes);
 			using (dialogs)
 			{
-				App.Toolbar(main, 1);
+				App.Toolbar(main, "tbtnEdit");
 			}
 			Assert.StartsWith("You have not specified a title", dialogs.Shown[1]);
 			DataRow note = Note("Untitled");
@@ -159,9 +159,9 @@ namespace SyncNotes.Tests
 			Dialogs dialogs = new Dialogs(Dialogs.No, Dialogs.Yes);
 			using (dialogs)
 			{
-				App.Toolbar(main, 2);
+				App.Toolbar(main, "tbtnDelete");
 				Assert.Equal(new[] { "two", "one" }, App.Titles(main));
-				App.Toolbar(main, 2);
+				App.Toolbar(main, "tbtnDelete");
 			}
 			Assert.Equal("Are you sure you want to delete the note titled two?", dialogs.Shown[0]);
 			Assert.Equal(new[] { "one" }, App.Titles(main));
@@ -185,7 +185,7 @@ namespace SyncNotes.Tests
 			string verb = null;
 			using (new Dialogs(f => { verb = App.Get<MenuItem>(f, "mnuDelete").Text; App.Get<MenuItem>(f, "mnuDelete").PerformClick(); }, Dialogs.Yes))
 			{
-				App.Toolbar(main, 0);
+				App.Toolbar(main, "tbtnNew");
 			}
 			Assert.Equal("Discard", verb);
 			Assert.Equal(new[] { "one" }, App.Titles(main));

@@ -7,11 +7,6 @@ namespace SyncNotes.Tests
 {
 	public class OptionsTests
 	{
-		private static MenuItem Item(MainForm main, string name)
-		{
-			return App.Get<MenuItem>(main, name);
-		}
-
 		[Fact]
 		public void OptionsSaveTapActionThemesColoursAndAutosync()
 		{
@@ -39,7 +34,7 @@ namespace SyncNotes.Tests
 				});
 			using (dialogs)
 			{
-				Item(main, "mnuOptions").PerformClick();
+				App.Toolbar(main, "tbtnOptions");
 			}
 			Assert.Equal(2, dialogs.Shown.Count);
 			System.Data.DataRow o = MainForm.DatasetManager.Options;

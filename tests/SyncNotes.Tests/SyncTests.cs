@@ -70,7 +70,11 @@ namespace SyncNotes.Tests
 		{
 			App.Seed("a@b.example", "one", "two\ttabbed");
 			MainForm main = App.Start();
-			NotesServiceProcess.Synchronize(main);
+			using (new Dialogs())
+			{
+				App.Toolbar(main, "tbtnSync");
+			}
+			NotesServiceProcess.Wait(main);
 			Assert.Equal((int)SyncStates.Synced, Note("one")["State"]);
 			Assert.Contains("State=\"2\"", File.ReadAllText(App.NotesFile));
 			main.Close();
@@ -197,6 +201,46 @@ namespace SyncNotes.Tests
 		}
 
 		[Fact]
+		public void EachConflictPageShowsItsOwnLocalNoteAndANoteDeletedOnBothSidesIsDropped()
+		{
+			App.Seed("a@b.example", "one", "two");
+			MainForm main = App.Start();
+			Guid two = Id("two");
+			MainForm.DatasetManager.DeleteNote(two);
+			Func<Guid, string, DataRow> conflict = (id, serverTitle) =>
+			{
+				DataRow row = MainForm.DatasetManager.MasterDataSet.Tables["Notes"].NewRow();
+				row["NoteGUID"] = id.ToString();
+				row["Timestamp"] = DateTime.Now.Ticks;
+				if (serverTitle != null)
+				{
+					row["NoteTitle"] = serverTitle;
+					row["NoteText"] = "";
+					row["NoteColour"] = (int)NoteColour.Blue;
+				}
+				return row;
+			};
+			string[] local = new string[3];
+			Dialogs dialogs = new Dialogs(f =>
+			{
+				for (int i = 0; i < 3; i++)
+				{
+					local[i] = App.Get<TextBox>(f, "txtLocalTitle").Text;
+					App.Get<TabControl>(f, "tabControl1").SelectedIndex = 0;
+					App.Get<Button>(f, "btnNext").PerformClick();
+				}
+			}, Dialogs.OK);
+			using (dialogs)
+			{
+				new frmConflict(new[] { conflict(Id("one"), "one on server"), conflict(Guid.NewGuid(), "three"), conflict(two, null) }, new[] { "", "", "" }).ShowDialog();
+			}
+			Assert.Equal(new[] { "one", "Deleted on client", "Deleted on client" }, local);
+			Assert.Equal("Successfully resolved conflicts.", dialogs.Shown[1]);
+			Assert.Null(MainForm.DatasetManager.GetNoteRow(two));
+			main.Close();
+		}
+
+		[Fact]
 		public void ARefusedAccountOrAnUnreachableServiceFailsWithAMessage()
 		{
 			DatasetManager d = App.Seed("a@b.example", "one");
@@ -283,7 +327,7 @@ namespace SyncNotes.Tests
 			}, Dialogs.OK, Dialogs.OK, Dialogs.OK);
 			using (dialogs)
 			{
-				App.Toolbar(main, 3);
+				App.Toolbar(main, "tbtnSend");
 			}
 			Assert.Equal(new[] { "frmSendNote", "Please specify at least one recipient to send this note to.",
 				"None of the email addresses you specified seem to be valid. Please enter at least one valid email address to send this note to.",
@@ -292,7 +336,7 @@ namespace SyncNotes.Tests
 
 			dialogs = new Dialogs(f =>
 			{
-				App.Get<TextBox>(f, "txtEmail").Text = "c@d.example, bad<x@y.example>";
+				App.Get<TextBox>(f, "txtEmail").Text = "c@d.example, x@y.invalid";
 				App.Get<Button>(f, "btnSend").PerformClick();
 			}, Dialogs.OK);
 			using (dialogs)

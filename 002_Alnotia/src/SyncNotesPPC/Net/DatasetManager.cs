@@ -534,9 +534,8 @@ namespace Alnotia.SyncNotesPPC.Net
 
 			FileStream fs = new FileStream(NOTES_XML_FILE_PATH + "\\" + NOTES_XML_FILE_NAME, 
 				System.IO.FileMode.Create);
-			// ASCII encoding is used, so characters outside ASCII in titles or text are not kept
-			// as typed.
-			System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(fs, System.Text.Encoding.ASCII);
+			// UTF-8 keeps every character of titles and text as typed.
+			System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(fs, System.Text.Encoding.UTF8);
 
 			// this is a HACK
 			this.Options[this.dcLastSyncTime] = Sync.SyncManager.LastSyncTime;
@@ -547,9 +546,14 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.masterDS.AcceptChanges();
 			// IgnoreSchema writes data only; on reading, the columns defined in CreateDataSet
 			// supply the types.
-			this.masterDS.WriteXml(w, System.Data.XmlWriteMode.IgnoreSchema);
-
-			fs.Close();
+			try
+			{
+				this.masterDS.WriteXml(w, System.Data.XmlWriteMode.IgnoreSchema);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 
 		/// <summary>
@@ -586,7 +590,10 @@ namespace Alnotia.SyncNotesPPC.Net
 					catch
 					{	
 						// Any other read failure, such as malformed XML, falls back to default
-						// options so the app can still start.
+						// options so the app can still start. The unreadable file is kept as
+						// Notes.xml.bak, since the next save overwrites it.
+						fs.Close();
+						File.Copy(notesFilePath, notesFilePath + ".bak", true);
 						this.InitializeDefaultOptions();
 					}
 					finally

@@ -40,6 +40,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		private System.Windows.Forms.ToolBarButton tbtnNew;
 		private System.Windows.Forms.ToolBarButton tbtnEdit;
 		private System.Windows.Forms.ToolBarButton tbtnDelete;
+		private System.Windows.Forms.ToolBarButton tbtnSend;
 		private System.Windows.Forms.ToolBarButton tbtnSync;
 		private System.Windows.Forms.ToolBarButton tbtnOptions;
 		private System.Windows.Forms.ContextMenu cMenuList;
@@ -183,6 +184,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.tbtnNew = new System.Windows.Forms.ToolBarButton();
 			this.tbtnEdit = new System.Windows.Forms.ToolBarButton();
 			this.tbtnDelete = new System.Windows.Forms.ToolBarButton();
+			this.tbtnSend = new System.Windows.Forms.ToolBarButton();
 			this.tbtnSync = new System.Windows.Forms.ToolBarButton();
 			this.tbtnOptions = new System.Windows.Forms.ToolBarButton();
 			this.ilToolbar = new System.Windows.Forms.ImageList();
@@ -411,6 +413,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.toolBar.Buttons.Add(this.tbtnNew);
 			this.toolBar.Buttons.Add(this.tbtnEdit);
 			this.toolBar.Buttons.Add(this.tbtnDelete);
+			this.toolBar.Buttons.Add(this.tbtnSend);
 			this.toolBar.Buttons.Add(this.tbtnSync);
 			this.toolBar.Buttons.Add(this.tbtnOptions);
 			this.toolBar.ImageList = this.ilToolbar;
@@ -428,6 +431,10 @@ namespace Alnotia.SyncNotesPPC.Net
 			// tbtnDelete
 			// 
 			this.tbtnDelete.ImageIndex = 2;
+			// 
+			// tbtnSend
+			// 
+			this.tbtnSend.ImageIndex = 5;
 			// 
 			// tbtnSync
 			// 
@@ -622,7 +629,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		private void mnuNewNote_Click(object sender, System.EventArgs e)
 		{
 			// Counts the bound view, not the raw table, against the limit.
-			if(dsm.GetViewForBinding(sortOrder).Count==MAX_NOTES)
+			if(dsm.GetViewForBinding(sortOrder).Count>=MAX_NOTES)
 			{
 				MessageBox.Show(string.Format("You have exceeded the maximum number ({0}) of concurrent notes allowed by Sync Notes. Please delete some notes.",MAX_NOTES ), "SyncNotes", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
 				return;
@@ -782,6 +789,9 @@ namespace Alnotia.SyncNotesPPC.Net
 					break;
 				case (4): // Sync
 					Synchronize(true,true);
+					break;
+				case (5): // Options
+					this.mnuOptions_Click(null, null);
 					break;
 				default:
 					break;
@@ -1147,7 +1157,9 @@ namespace Alnotia.SyncNotesPPC.Net
 		/// </summary>
 		private void Synchronize(bool showStatus, bool promptFailure)
 		{
-			this.showError = promptFailure;
+			// A timer tick that finds a sync running leaves that sync's showError as it is.
+			if(promptFailure || !Sync.SyncManager.IsSyncing)
+				this.showError = promptFailure;
 			try 
 			{
 				if(!Sync.SyncManager.IsSyncing)
@@ -1267,6 +1279,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			NoteColour colour = (NoteColour)noteRow["NoteColour"];
 			frmSendNote frmSnd = new frmSendNote(title, text, colour);
 			frmSnd.ShowDialog();
+			frmSnd.Dispose();
 		}
 
 		private void cMenuColour_Click(object sender, System.EventArgs e)

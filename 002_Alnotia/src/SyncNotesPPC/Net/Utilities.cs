@@ -107,7 +107,7 @@ namespace Alnotia.SyncNotesPPC.Net
                             }
                             catch
                             {
-                                return base.ForeColor;
+                                return ColourConstants.LightLavender;
                             }
 
                             return Color.FromArgb(customColour);

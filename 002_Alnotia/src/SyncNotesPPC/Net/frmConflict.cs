@@ -354,8 +354,7 @@ namespace Alnotia.SyncNotesPPC.Net {
             Guid noteGUID = new Guid(conflictRow["NoteGUID"].ToString());
             DataRow noteRow = MainForm.DatasetManager.GetNoteRow(noteGUID);
             
-            // When no local note matches the GUID, the local controls keep whatever the previous
-            // conflict left in them.
+            // When no local note matches the GUID, the local side shows as deleted on the client.
             if (noteRow != null) {
                 SyncStates syncState = (SyncStates)(int)noteRow["State"];
                 if (syncState == SyncStates.Deleted) {
@@ -369,6 +368,10 @@ namespace Alnotia.SyncNotesPPC.Net {
                     cmbColour.SelectedIndex = (int)noteRow["NoteColour"];
                     LocalEnabled = true;
                 }
+            } else {
+                txtLocalTitle.Text = "Deleted on client";
+                txtLocalText.Text = "";
+                LocalEnabled = false;
             }
 
             // A null in any one of the three server fields means the whole server side is treated
@@ -424,7 +427,7 @@ namespace Alnotia.SyncNotesPPC.Net {
                 // note below.
                 if (gbxServer.Enabled & gbxLocal.Enabled)
                     syncResults[currentIndex] = SyncResults.Update;
-                else if (!gbxLocal.Enabled)
+                else if (gbxServer.Enabled)
                     syncResults[currentIndex] = SyncResults.Update;
                 else if (!gbxServer.Enabled)
                     syncResults[currentIndex] = SyncResults.Conflict;

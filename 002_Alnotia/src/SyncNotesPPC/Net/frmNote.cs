@@ -705,6 +705,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			string noteName = "".Equals(this.txtTitle.Text) ? "Untitled" : this.txtTitle.Text;
 			frmSendNote f = new frmSendNote(noteName, this.txtText.Text, SelectedColour);
 			f.ShowDialog();
+			f.Dispose();
         }
 
 		private void txts_TextChanged(object sender, System.EventArgs e)

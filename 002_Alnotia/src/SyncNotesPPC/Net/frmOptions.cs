@@ -524,10 +524,10 @@ namespace Alnotia.SyncNotesPPC.Net
 					MessageBox.Show("Please specify a valid AutoSync frequency greater than 0.","SyncNotes",MessageBoxButtons.OK,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
 					e.Cancel=true;
 				} else {
-					// initialEmail holds the email as loaded, so a changed account is checked
-					// against the server before anything is stored. If the sync throws, the close
+					// initialEmail and initialPassword hold the account as loaded, so a changed account is
+					// checked against the server before anything is stored. If the sync throws, the close
 					// is cancelled and the options stay unsaved.
-					bool SyncOnStartupRequired = (!(txtEmail.Text.Trim().Equals(initialEmail)));
+					bool SyncOnStartupRequired = (!(txtEmail.Text.Trim().Equals(initialEmail)) || !txtPassword.Text.Equals(initialPassword));
 					if (SyncOnStartupRequired) {
 						try {
 							try {
@@ -557,6 +557,7 @@ namespace Alnotia.SyncNotesPPC.Net
 							MainForm.HandleMem();
 						}catch {
 							MessageBox.Show("Failed to save options.","SyncNotes",MessageBoxButtons.OK,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
+							e.Cancel=true;
 						}
 					}
 				}

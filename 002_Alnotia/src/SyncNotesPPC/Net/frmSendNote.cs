@@ -224,9 +224,9 @@ namespace Alnotia.SyncNotesPPC.Net
                     return;
                 }
 
-                // The pattern is not anchored, so an entry passes when an address appears anywhere
-                // in it. The whole trimmed entry is then kept.
-                System.Text.RegularExpressions.Regex emailRE = new System.Text.RegularExpressions.Regex("\\w+([-+.]\\w+)*@\\w+([-.]\\w+)*\\.\\w+([-.]\\w+)*");
+                // The pattern is anchored, so an entry passes only when it is an address with at most
+                // spaces around it. The trimmed entry is then kept.
+                System.Text.RegularExpressions.Regex emailRE = new System.Text.RegularExpressions.Regex("^\\s*\\w+([-+.]\\w+)*@\\w+([-.]\\w+)*\\.\\w+([-.]\\w+)*\\s*$");
                 System.Collections.Specialized.NameValueCollection notSentTo = null;
                 string emails = this.txtEmail.Text.Trim();
                 string[] emailIds = emails.Split(',');

@@ -241,7 +241,6 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 					XmlDocument response = new XmlDocument();
 					response.XmlResolver = null;
 					response.Load(responseStream);
-					responseStream.Close();
 					XmlNodeList hints = response.GetElementsByTagName("hint");
 					XmlNodeList exceptionType = response.GetElementsByTagName("type");
 					if (exceptionType.Count > 0) 
@@ -275,6 +274,10 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 				{
 					// ignore
 					// bad response
+				}
+				finally
+				{
+					responseStream.Close();
 				}
 			} 	
 			finally 
@@ -342,8 +345,14 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 			Stream input = SendRequest(request, username, password, sendPath);
 			XmlDocument response = new XmlDocument();
 			response.XmlResolver = null;
-			response.Load(input);
-			input.Close();
+			try
+			{
+				response.Load(input);
+			}
+			finally
+			{
+				input.Close();
+			}
 
 			if (bool.Parse(response.DocumentElement.GetAttribute("success"))) 
 			{
