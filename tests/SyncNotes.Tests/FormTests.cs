@@ -17,22 +17,22 @@ namespace SyncNotes.Tests
 			App.Seed("a@b.example", "one");
 			MainForm main = App.Start();
 			MenuItem cut = App.Get<MenuItem>(main, "mnuCut2"), paste = App.Get<MenuItem>(main, "mnuPaste2"), date = App.Get<MenuItem>(main, "mnuInsertDate2");
-			App.Call(main, "menuItem2_Popup", null, EventArgs.Empty);
+			App.Call(main, "mnuEdit_Popup", null, EventArgs.Empty);
 			Assert.False(cut.Enabled || date.Enabled);
 
 			App.Tap(App.List(main), 5, 5);
 			App.Tap(App.List(main), 5, 5);
 			TextBox editBox = App.Get<TextBox>(main, "editBox");
 			editBox.Select(0, 0);
-			App.Call(main, "menuItem2_Popup", null, EventArgs.Empty);
+			App.Call(main, "mnuEdit_Popup", null, EventArgs.Empty);
 			Assert.False(cut.Enabled);
 			Assert.True(date.Enabled);
 			editBox.Select(1, 2);
-			App.Call(main, "menuItem2_Popup", null, EventArgs.Empty);
+			App.Call(main, "mnuEdit_Popup", null, EventArgs.Empty);
 			Assert.True(cut.Enabled);
 			cut.PerformClick();
 			Assert.Equal("o", editBox.Text);
-			App.Call(main, "menuItem2_Popup", null, EventArgs.Empty);
+			App.Call(main, "mnuEdit_Popup", null, EventArgs.Empty);
 			Assert.True(paste.Enabled);
 			editBox.Select(1, 0);
 			paste.PerformClick();

@@ -55,7 +55,7 @@ namespace SyncNotes.Tests
 			MainForm main = App.Start();
 			using (new Dialogs(f => App.Get<MenuItem>(f, "mnuSave").PerformClick()))
 			{
-				App.Get<MenuItem>(main, "menuItem3").PerformClick();
+				App.Get<MenuItem>(main, "mnuNewNote").PerformClick();
 			}
 			Assert.Equal((int)NoteColour.Green, Note("Untitled")["NoteColour"]);
 

@@ -18,10 +18,10 @@ namespace Alnotia.SyncNotesPPC.Net
 	{
 		/// <summary>
 		/// Upper limit on notes; mnuNewNote_Click refuses a new note once the bound view holds
-		/// exactly this many.
+		/// this many or more.
 		/// </summary>
 		private const int MAX_NOTES = 200;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem mnuTools;
 		private Resco.Controls.AdvancedList advancedList1;
 		private System.Windows.Forms.MainMenu mnuMain;
 		private System.Windows.Forms.MenuItem mnuSaveNotes;
@@ -62,7 +62,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		private System.Windows.Forms.MenuItem mnuPaste;
 		private System.Windows.Forms.MenuItem mnuInsertDate;
 		private System.Windows.Forms.MenuItem mnuCut;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem mnuEdit;
 		private System.Windows.Forms.MenuItem mnuCopy2;
 		private System.Windows.Forms.MenuItem mnuPaste2;
 		private System.Windows.Forms.MenuItem mnuCut2;
@@ -105,7 +105,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		private bool suppressLostFocus = false;
 
 		private frmNote theNoteForm;
-		private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.MenuItem mnuNewNote;
 
 		public MainForm()
 		{
@@ -146,7 +146,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(MainForm));
 			this.mnuMain = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.mnuTools = new System.Windows.Forms.MenuItem();
 			this.mnuSort = new System.Windows.Forms.MenuItem();
 			this.mnuSortTitle = new System.Windows.Forms.MenuItem();
 			this.mnuSortColour = new System.Windows.Forms.MenuItem();
@@ -155,7 +155,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.mnuSynchronize = new System.Windows.Forms.MenuItem();
 			this.mnuOptions = new System.Windows.Forms.MenuItem();
 			this.mnuAbout = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.mnuEdit = new System.Windows.Forms.MenuItem();
 			this.mnuCut2 = new System.Windows.Forms.MenuItem();
 			this.mnuCopy2 = new System.Windows.Forms.MenuItem();
 			this.mnuPaste2 = new System.Windows.Forms.MenuItem();
@@ -196,23 +196,23 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.label2 = new System.Windows.Forms.Label();
 			this.syncTimer = new System.Windows.Forms.Timer();
 			this.editBox = new CCPTextBox();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.mnuNewNote = new System.Windows.Forms.MenuItem();
 			// 
 			// mnuMain
 			// 
-			this.mnuMain.MenuItems.Add(this.menuItem3);
-			this.mnuMain.MenuItems.Add(this.menuItem2);
-			this.mnuMain.MenuItems.Add(this.menuItem1);
+			this.mnuMain.MenuItems.Add(this.mnuNewNote);
+			this.mnuMain.MenuItems.Add(this.mnuEdit);
+			this.mnuMain.MenuItems.Add(this.mnuTools);
 			// 
-			// menuItem1
+			// mnuTools
 			// 
-			this.menuItem1.MenuItems.Add(this.mnuSort);
-			this.menuItem1.MenuItems.Add(this.mnuSaveNotes);
-			this.menuItem1.MenuItems.Add(this.mnuSynchronize);
-			this.menuItem1.MenuItems.Add(this.mnuOptions);
-			this.menuItem1.MenuItems.Add(this.mnuAbout);
-			this.menuItem1.Text = "Tools";
-			this.menuItem1.Popup += new System.EventHandler(this.menuItem1_Popup);
+			this.mnuTools.MenuItems.Add(this.mnuSort);
+			this.mnuTools.MenuItems.Add(this.mnuSaveNotes);
+			this.mnuTools.MenuItems.Add(this.mnuSynchronize);
+			this.mnuTools.MenuItems.Add(this.mnuOptions);
+			this.mnuTools.MenuItems.Add(this.mnuAbout);
+			this.mnuTools.Text = "Tools";
+			this.mnuTools.Popup += new System.EventHandler(this.mnuTools_Popup);
 			// 
 			// mnuSort
 			// 
@@ -260,14 +260,14 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.mnuAbout.Text = "About";
 			this.mnuAbout.Click += new System.EventHandler(this.mnuAbout_Click);
 			// 
-			// menuItem2
+			// mnuEdit
 			// 
-			this.menuItem2.MenuItems.Add(this.mnuCut2);
-			this.menuItem2.MenuItems.Add(this.mnuCopy2);
-			this.menuItem2.MenuItems.Add(this.mnuPaste2);
-			this.menuItem2.MenuItems.Add(this.mnuInsertDate2);
-			this.menuItem2.Text = "Edit";
-			this.menuItem2.Popup += new System.EventHandler(this.menuItem2_Popup);
+			this.mnuEdit.MenuItems.Add(this.mnuCut2);
+			this.mnuEdit.MenuItems.Add(this.mnuCopy2);
+			this.mnuEdit.MenuItems.Add(this.mnuPaste2);
+			this.mnuEdit.MenuItems.Add(this.mnuInsertDate2);
+			this.mnuEdit.Text = "Edit";
+			this.mnuEdit.Popup += new System.EventHandler(this.mnuEdit_Popup);
 			// 
 			// mnuCut2
 			// 
@@ -505,10 +505,10 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.editBox.GotFocus += new System.EventHandler(this.editBox_GotFocus);
 			this.editBox.TextChanged += new System.EventHandler(this.editBox_TextChanged);
 			// 
-			// menuItem3
+			// mnuNewNote
 			// 
-			this.menuItem3.Text = "New";
-			this.menuItem3.Click += new System.EventHandler(this.mnuNewNote_Click);
+			this.mnuNewNote.Text = "New";
+			this.mnuNewNote.Click += new System.EventHandler(this.mnuNewNote_Click);
 			// 
 			// MainForm
 			// 
@@ -664,7 +664,7 @@ namespace Alnotia.SyncNotesPPC.Net
 				EditFullScreen(System.Guid.Empty);
 		}
 
-		private void mnuOptions_Click(object csender, System.EventArgs e)
+		private void mnuOptions_Click(object sender, System.EventArgs e)
 		{
 			frmOptions options;
 			using(new  WaitCursor())
@@ -1203,7 +1203,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			}
 		}
 
-		private void menuItem1_Popup(object sender, System.EventArgs e)
+		private void mnuTools_Popup(object sender, System.EventArgs e)
 		{
 			CheckSortMenuEnables();
 			// Moves focus to the list, which makes an open editor commit through its LostFocus
@@ -1427,7 +1427,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			}
 		}
 
-		private void menuItem2_Popup(object sender, System.EventArgs e)
+		private void mnuEdit_Popup(object sender, System.EventArgs e)
 		{
 			CheckForCCPEnables();
 		}
