@@ -48,7 +48,7 @@ namespace Alnotia.SyncNotesPPC.Net
         private System.Windows.Forms.MenuItem mnuPaste;
 		private System.Windows.Forms.MenuItem mnuInsertDate;		
 		private CCPTextBox currentEditBox = null;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem mnuSeparator;
 		private System.Windows.Forms.ContextMenu cMenuNote;
 		private System.Windows.Forms.MenuItem cMenuEdit;
 		private System.Windows.Forms.MenuItem cMenuCut;
@@ -116,7 +116,7 @@ namespace Alnotia.SyncNotesPPC.Net
                         textColour = Color.FromArgb(Convert.ToInt32(MainForm.DatasetManager.Options["CustomNoteColour"]));
 
                         this.txtTitle.ForeColor = Color.FromArgb(Convert.ToInt32(MainForm.DatasetManager.Options["CustomTitleTextColour"]));
-                        this.txtText.ForeColor = Color.FromArgb(Convert.ToInt32(MainForm.DatasetManager.Options["customNoteTextColour"]));
+                        this.txtText.ForeColor = Color.FromArgb(Convert.ToInt32(MainForm.DatasetManager.Options["CustomNoteTextColour"]));
 						menuItem = this.cMenuCustom;
                         break;
 
@@ -269,7 +269,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.mnuCopy = new System.Windows.Forms.MenuItem();
 			this.mnuPaste = new System.Windows.Forms.MenuItem();
 			this.mnuInsertDate = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.mnuSeparator = new System.Windows.Forms.MenuItem();
 			this.mnuSave = new System.Windows.Forms.MenuItem();
 			this.mnuSend = new System.Windows.Forms.MenuItem();
 			this.mnuDelete = new System.Windows.Forms.MenuItem();
@@ -377,7 +377,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			// cMenuDelete
 			// 
 			this.cMenuDelete.Text = "Delete";
-			this.cMenuDelete.Click += new System.EventHandler(this.btnClose_Click);
+			this.cMenuDelete.Click += new System.EventHandler(this.btnDelete_Click);
 			// 
 			// txtText
 			// 
@@ -453,7 +453,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			// mainMenu1
 			// 
 			this.mainMenu1.MenuItems.Add(this.mnuEdit);
-			this.mainMenu1.MenuItems.Add(this.menuItem1);
+			this.mainMenu1.MenuItems.Add(this.mnuSeparator);
 			this.mainMenu1.MenuItems.Add(this.mnuSave);
 			this.mainMenu1.MenuItems.Add(this.mnuSend);
 			this.mainMenu1.MenuItems.Add(this.mnuDelete);
@@ -487,10 +487,10 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.mnuInsertDate.Text = "Insert date";
 			this.mnuInsertDate.Click += new System.EventHandler(this.mnuInsertDate_Click);
 			// 
-			// menuItem1
+			// mnuSeparator
 			// 
-			this.menuItem1.Enabled = false;
-			this.menuItem1.Text = "|";
+			this.mnuSeparator.Enabled = false;
+			this.mnuSeparator.Text = "|";
 			// 
 			// mnuSave
 			// 
@@ -505,7 +505,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			// mnuDelete
 			// 
 			this.mnuDelete.Text = "Delete";
-			this.mnuDelete.Click += new System.EventHandler(this.btnClose_Click);
+			this.mnuDelete.Click += new System.EventHandler(this.btnDelete_Click);
 			// 
 			// pnlMain
 			// 
@@ -661,7 +661,7 @@ namespace Alnotia.SyncNotesPPC.Net
             noteChanged = true;
         }
 
-        private void btnClose_Click(object sender, System.EventArgs e)
+        private void btnDelete_Click(object sender, System.EventArgs e)
         {
             // The verb comes from the menu text, which Load sets to "Discard" for new notes and
             // "Delete" for existing ones.
