@@ -17,7 +17,7 @@ namespace Alnotia.SyncNotesPPC.Net
 	public class frmOptions : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.TabControl tabControl1;
-		private System.Windows.Forms.TabPage tpgCustiomizeUI;
+		private System.Windows.Forms.TabPage tpgListBehaviour;
 		private System.Windows.Forms.TabPage tpgThemes;
 		private System.Windows.Forms.Button btnReset;
 		private System.Windows.Forms.Button btOK;
@@ -95,14 +95,14 @@ namespace Alnotia.SyncNotesPPC.Net
 			// The frequency controls only matter when AutoSync is on, so they follow the checkbox
 			// here and in chkAutoSync_CheckStateChanged.
 			txtSyncFrequency.Enabled = cmbFreq.Enabled = chkAutoSync.Checked;
-			int SyncFrequencyInMinutes = Convert.ToInt32(drOptions["SyncFrequencyInMinutes"]);
+			int syncFrequencyInMinutes = Convert.ToInt32(drOptions["SyncFrequencyInMinutes"]);
 			// The frequency is stored in minutes and shown in hours when it divides evenly, so 120
 			// shows as 2 Hrs and 90 as 90 Mins.
-			if (SyncFrequencyInMinutes % (60) == 0) {
-				txtSyncFrequency.Text = Convert.ToString(SyncFrequencyInMinutes / 60);
+			if (syncFrequencyInMinutes % (60) == 0) {
+				txtSyncFrequency.Text = Convert.ToString(syncFrequencyInMinutes / 60);
 				cmbFreq.SelectedIndex = 0;
 			} else {
-				txtSyncFrequency.Text = Convert.ToString(SyncFrequencyInMinutes);
+				txtSyncFrequency.Text = Convert.ToString(syncFrequencyInMinutes);
 				cmbFreq.SelectedIndex = 1;
 			}
 		}
@@ -154,7 +154,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(frmOptions));
 			this.tabControl1 = new System.Windows.Forms.TabControl();
-			this.tpgCustiomizeUI = new System.Windows.Forms.TabPage();
+			this.tpgListBehaviour = new System.Windows.Forms.TabPage();
 			this.rbDoNothing = new System.Windows.Forms.RadioButton();
 			this.rbEditFullScreen = new System.Windows.Forms.RadioButton();
 			this.rbEditInPlace = new System.Windows.Forms.RadioButton();
@@ -192,21 +192,21 @@ namespace Alnotia.SyncNotesPPC.Net
 			// 
 			// tabControl1
 			// 
-			this.tabControl1.Controls.Add(this.tpgCustiomizeUI);
+			this.tabControl1.Controls.Add(this.tpgListBehaviour);
 			this.tabControl1.Controls.Add(this.tpgThemes);
 			this.tabControl1.Controls.Add(this.tpgSynchronize);
 			this.tabControl1.SelectedIndex = 0;
 			this.tabControl1.Size = new System.Drawing.Size(234, 224);
 			// 
-			// tpgCustiomizeUI
+			// tpgListBehaviour
 			// 
-			this.tpgCustiomizeUI.Controls.Add(this.rbDoNothing);
-			this.tpgCustiomizeUI.Controls.Add(this.rbEditFullScreen);
-			this.tpgCustiomizeUI.Controls.Add(this.rbEditInPlace);
-			this.tpgCustiomizeUI.Controls.Add(this.lblDoubleClick);
-			this.tpgCustiomizeUI.Location = new System.Drawing.Point(4, 4);
-			this.tpgCustiomizeUI.Size = new System.Drawing.Size(226, 198);
-			this.tpgCustiomizeUI.Text = "List behaviour";
+			this.tpgListBehaviour.Controls.Add(this.rbDoNothing);
+			this.tpgListBehaviour.Controls.Add(this.rbEditFullScreen);
+			this.tpgListBehaviour.Controls.Add(this.rbEditInPlace);
+			this.tpgListBehaviour.Controls.Add(this.lblDoubleClick);
+			this.tpgListBehaviour.Location = new System.Drawing.Point(4, 4);
+			this.tpgListBehaviour.Size = new System.Drawing.Size(226, 198);
+			this.tpgListBehaviour.Text = "List behaviour";
 			// 
 			// rbDoNothing
 			// 
@@ -279,28 +279,28 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.btnNoteTextColour.ImageAlign = OpenNETCF.Drawing.ContentAlignment.MiddleCenter;
 			this.btnNoteTextColour.Location = new System.Drawing.Point(160, 104);
 			this.btnNoteTextColour.Size = new System.Drawing.Size(40, 23);
-			this.btnNoteTextColour.Click += new System.EventHandler(this.btnTitleBarColour_Click);
+			this.btnNoteTextColour.Click += new System.EventHandler(this.btnColour_Click);
 			// 
 			// btnTitleTextColour
 			// 
 			this.btnTitleTextColour.ImageAlign = OpenNETCF.Drawing.ContentAlignment.MiddleCenter;
 			this.btnTitleTextColour.Location = new System.Drawing.Point(160, 80);
 			this.btnTitleTextColour.Size = new System.Drawing.Size(40, 23);
-			this.btnTitleTextColour.Click += new System.EventHandler(this.btnTitleBarColour_Click);
+			this.btnTitleTextColour.Click += new System.EventHandler(this.btnColour_Click);
 			// 
 			// btnNoteColour
 			// 
 			this.btnNoteColour.ImageAlign = OpenNETCF.Drawing.ContentAlignment.MiddleCenter;
 			this.btnNoteColour.Location = new System.Drawing.Point(160, 56);
 			this.btnNoteColour.Size = new System.Drawing.Size(40, 23);
-			this.btnNoteColour.Click += new System.EventHandler(this.btnTitleBarColour_Click);
+			this.btnNoteColour.Click += new System.EventHandler(this.btnColour_Click);
 			// 
 			// btnTitleBarColour
 			// 
 			this.btnTitleBarColour.ImageAlign = OpenNETCF.Drawing.ContentAlignment.MiddleCenter;
 			this.btnTitleBarColour.Location = new System.Drawing.Point(160, 32);
 			this.btnTitleBarColour.Size = new System.Drawing.Size(40, 23);
-			this.btnTitleBarColour.Click += new System.EventHandler(this.btnTitleBarColour_Click);
+			this.btnTitleBarColour.Click += new System.EventHandler(this.btnColour_Click);
 			// 
 			// label9
 			// 
@@ -497,7 +497,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		/// Shared by all four colour buttons. The clicked button's colour seeds the picker and
 		/// receives the result.
 		/// </summary>
-		private void btnTitleBarColour_Click(object sender, System.EventArgs e)
+		private void btnColour_Click(object sender, System.EventArgs e)
 		{
 			if (sender != null) {
 				ButtonEx btnTarget = (ButtonEx) sender;
@@ -527,8 +527,8 @@ namespace Alnotia.SyncNotesPPC.Net
 					// initialEmail and initialPassword hold the account as loaded, so a changed account is
 					// checked against the server before anything is stored. If the sync throws, the close
 					// is cancelled and the options stay unsaved.
-					bool SyncOnStartupRequired = (!(txtEmail.Text.Trim().Equals(initialEmail)) || !txtPassword.Text.Equals(initialPassword));
-					if (SyncOnStartupRequired) {
+					bool accountChanged = (!(txtEmail.Text.Trim().Equals(initialEmail)) || !txtPassword.Text.Equals(initialPassword));
+					if (accountChanged) {
 						try {
 							try {
 								lblSyncProgress.Visible=true;
