@@ -379,7 +379,7 @@ namespace Alnotia.SyncNotesPPC.Net {
             if (conflictRow["NoteTitle"] != Convert.DBNull && conflictRow["NoteText"] != Convert.DBNull && conflictRow["NoteColour"] != Convert.DBNull) {
                 txtServerTitle.Text = Convert.ToString(conflictRow["NoteTitle"]);
                 txtServerText.Text = Convert.ToString(conflictRow["NoteText"]);
-                cmbServerColour.SelectedIndex = (int)conflictRow["Notecolour"];
+                cmbServerColour.SelectedIndex = (int)conflictRow["NoteColour"];
                 ServerEnabled = true;
             } else {
                 txtServerTitle.Text = "Deleted/Archived on server";
@@ -460,7 +460,7 @@ namespace Alnotia.SyncNotesPPC.Net {
                     }
                 }
                 DataRow[] dataRows = (DataRow[])arrResults.ToArray(typeof(DataRow));
-                SyncResults[] ring = (SyncResults[])arrSyncResults.ToArray(typeof(SyncResults));
+                SyncResults[] results = (SyncResults[])arrSyncResults.ToArray(typeof(SyncResults));
 
                 try {
                     btnNext.Enabled = false;
@@ -472,8 +472,8 @@ namespace Alnotia.SyncNotesPPC.Net {
 
                     // When every choice is Conflict, the server is not contacted at all, but the
                     // local deletes and the save below still happen.
-                    if (dataRows.Length > 0 && ring.Length > 0) {
-                        SyncManager.ResolveConflicts(dataRows, ring, Convert.ToString(MainForm.DatasetManager.Options["Email"]), Convert.ToString(MainForm.DatasetManager.Options["Password"]));
+                    if (dataRows.Length > 0 && results.Length > 0) {
+                        SyncManager.ResolveConflicts(dataRows, results, Convert.ToString(MainForm.DatasetManager.Options["Email"]), Convert.ToString(MainForm.DatasetManager.Options["Password"]));
                     }
 
                     // Local rows are updated only after the server call returns. If that call
