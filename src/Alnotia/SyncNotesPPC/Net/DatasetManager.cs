@@ -149,7 +149,7 @@ namespace Alnotia.SyncNotesPPC.Net
 		/// <summary>
 		/// The directory the XML data file is stored in.
 		/// </summary>
-		private string NOTES_XML_FILE_PATH = "";
+		private string notesDirectory = "";
 
 		/// <summary>
 		/// Get current custom data view
@@ -238,7 +238,7 @@ namespace Alnotia.SyncNotesPPC.Net
 				strPathToDataFile = strPathToDataFile + @"\" + "My Notes";
 			}
 
-			this.NOTES_XML_FILE_PATH = strPathToDataFile;
+			this.notesDirectory = strPathToDataFile;
 		}
 
 		/// <summary>
@@ -517,22 +517,22 @@ namespace Alnotia.SyncNotesPPC.Net
 		public void Save()
 		{
 			// see if the last path existis if not create it
-			if (!Directory.Exists(NOTES_XML_FILE_PATH))
+			if (!Directory.Exists(notesDirectory))
 			{
 				// The empty file created here is overwritten straight away by the FileMode.Create
 				// stream below.
-				Directory.CreateDirectory(NOTES_XML_FILE_PATH);				
-				((FileStream)File.Create( NOTES_XML_FILE_PATH + "\\" + NOTES_XML_FILE_NAME)).Close();
+				Directory.CreateDirectory(notesDirectory);				
+				((FileStream)File.Create( notesDirectory + "\\" + NOTES_XML_FILE_NAME)).Close();
 			}
 			else
 			{
-				if (!File.Exists(NOTES_XML_FILE_PATH + "\\" + NOTES_XML_FILE_NAME))
+				if (!File.Exists(notesDirectory + "\\" + NOTES_XML_FILE_NAME))
 				{
-					((FileStream)File.Create( NOTES_XML_FILE_PATH + "\\" + NOTES_XML_FILE_NAME)).Close();
+					((FileStream)File.Create( notesDirectory + "\\" + NOTES_XML_FILE_NAME)).Close();
 				}
 			}
 
-			FileStream fs = new FileStream(NOTES_XML_FILE_PATH + "\\" + NOTES_XML_FILE_NAME, 
+			FileStream fs = new FileStream(notesDirectory + "\\" + NOTES_XML_FILE_NAME, 
 				System.IO.FileMode.Create);
 			// UTF-8 keeps every character of titles and text as typed.
 			System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(fs, System.Text.Encoding.UTF8);
@@ -561,9 +561,9 @@ namespace Alnotia.SyncNotesPPC.Net
 		/// </summary>
 		public void Load()
 		{
-			if(Directory.Exists(NOTES_XML_FILE_PATH))
+			if(Directory.Exists(notesDirectory))
 			{	
-				string notesFilePath = NOTES_XML_FILE_PATH + "\\" + NOTES_XML_FILE_NAME; 			
+				string notesFilePath = notesDirectory + "\\" + NOTES_XML_FILE_NAME; 			
 				if(File.Exists(notesFilePath))
 				{
 					FileStream fs = new FileStream(notesFilePath, FileMode.Open);

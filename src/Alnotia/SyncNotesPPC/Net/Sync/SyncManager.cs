@@ -386,7 +386,7 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 			Control targetControl = (Control)objArray[1];
 			string username = (string)objArray[2];
 			string password = (string)objArray[3];
-			bool conversionError = false;
+			bool syncFailed = false;
 			Syncer syncer = new Syncer(notesTable, username, password);
 			currentSyncer = syncer;
 			try 
@@ -399,7 +399,7 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 				} 
 				catch (Exception e) 
 				{
-					conversionError = true;
+					syncFailed = true;
 					// send exception to handler (UI)
 					if (targetControl != null) 
 					{
@@ -420,7 +420,7 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 				currentSyncer = null;
 				isSyncing = false;
 			}
-			if (targetControl != null && !conversionError && Completed != null) 
+			if (targetControl != null && !syncFailed && Completed != null) 
 			{
 				targetControl.Invoke(Completed);
 			}

@@ -309,8 +309,8 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 				Application.DoEvents();
 				XmlElement itm = doc.CreateElement("item", "http://schemas.example/SyncNotes/SyncRequest.xsd");
 				SyncStates state = (SyncStates) row["State"];
-				Guid guidd = new Guid(new GuidEx(Convert.ToString(row["NoteGUID"])).ToByteArray());
-				itm.SetAttribute("id", XmlConvert.ToString(guidd));
+				Guid noteGuid = new Guid(new GuidEx(Convert.ToString(row["NoteGUID"])).ToByteArray());
+				itm.SetAttribute("id", XmlConvert.ToString(noteGuid));
 				itm.SetAttribute("state", state.ToString());
 				itm.SetAttribute("timestamp", DTConverter.ToString(new DateTime((long) row["Timestamp"])));
 				if(state == SyncStates.New || state == SyncStates.Modified) 
