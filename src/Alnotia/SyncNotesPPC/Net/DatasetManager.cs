@@ -471,8 +471,8 @@ namespace Alnotia.SyncNotesPPC.Net
 			newRow[this.dcCustomTitleTextColour] = Color.Black.ToArgb();
 			newRow[this.dcCustomNoteTextColour] = Color.Black.ToArgb();
 			newRow[this.dcRandomThemeForNewNotes] = false;
-			newRow[this.dcDefaultTheme] = 0;
-			newRow[this.dcDoubleClickAction] = 0;
+			newRow[this.dcDefaultTheme] = (int)NoteColour.Yellow;
+			newRow[this.dcDoubleClickAction] = (int)ClickAction.EditInPlace;
 			newRow[this.dcTimeDiffWithServer] = 0;
 			// MinValue serves as the value for a row that has never synced.
 			newRow[this.dcLastSyncTime] = DateTime.MinValue;			
@@ -522,13 +522,13 @@ namespace Alnotia.SyncNotesPPC.Net
 				// The empty file created here is overwritten straight away by the FileMode.Create
 				// stream below.
 				Directory.CreateDirectory(notesDirectory);				
-				((FileStream)File.Create( notesDirectory + "\\" + NOTES_XML_FILE_NAME)).Close();
+				File.Create( notesDirectory + "\\" + NOTES_XML_FILE_NAME).Close();
 			}
 			else
 			{
 				if (!File.Exists(notesDirectory + "\\" + NOTES_XML_FILE_NAME))
 				{
-					((FileStream)File.Create( notesDirectory + "\\" + NOTES_XML_FILE_NAME)).Close();
+					File.Create( notesDirectory + "\\" + NOTES_XML_FILE_NAME).Close();
 				}
 			}
 

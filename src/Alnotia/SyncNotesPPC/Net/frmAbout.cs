@@ -55,7 +55,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			this.pictureBox2.Location = new Point( 32, 248 );
 			this.pictureBox2.Size = new Size( 176, 40 );
 
-			this.BackColor = Color.FromArgb(255, 255, 192);
+			this.BackColor = ColourConstants.LightYellow;
 			this.ClientSize = new System.Drawing.Size( 256, 304 );
 			this.Controls.Add( this.pictureBox2 );
 			this.Controls.Add( this.pictureBox1 );

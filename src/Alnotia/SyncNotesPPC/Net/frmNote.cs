@@ -172,15 +172,14 @@ namespace Alnotia.SyncNotesPPC.Net
 
         private void InitializeColorButtons()
         {
-            this.btnYellow.BackColor = Color.FromArgb(255, 255, 0);
-            this.btnBlue.BackColor = Color.FromArgb(78, 200, 247);
-            this.btnGreen.BackColor = Color.FromArgb(133, 212, 135);
-            this.btnRed.BackColor = Color.FromArgb(255, 123, 138);
-            this.btnGrey.BackColor = Color.FromArgb(190, 190, 190);
+            this.btnYellow.BackColor = ColourConstants.DarkYellow;
+            this.btnBlue.BackColor = ColourConstants.DarkBlue;
+            this.btnGreen.BackColor = ColourConstants.DarkGreen;
+            this.btnRed.BackColor = ColourConstants.DarkRed;
+            this.btnGrey.BackColor = ColourConstants.DarkGrey;
             // The custom button shows the custom title-bar colour, read once when the form first
             // loads.
-            int iColor = Convert.ToInt32(MainForm.DatasetManager.Options["CustomTitleBarColour"]);
-            this.btnCustom.BackColor = Color.FromArgb(iColor);
+            this.btnCustom.BackColor = Color.FromArgb(Convert.ToInt32(MainForm.DatasetManager.Options["CustomTitleBarColour"]));
         }
 
         /// <summary>
@@ -382,7 +381,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			// txtText
 			// 
 			this.txtText.AcceptsTab = true;
-			this.txtText.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(255)), ((System.Byte)(255)), ((System.Byte)(192)));
+			this.txtText.BackColor = ColourConstants.LightYellow;
 			this.txtText.ContextMenu = this.cMenuNote;
 			this.txtText.Location = new System.Drawing.Point(7, 25);
 			this.txtText.Multiline = true;
@@ -558,14 +557,11 @@ namespace Alnotia.SyncNotesPPC.Net
                     // Random.Next excludes its upper bound, so with N colour names this picks 0 to
                     // N-2 and never the last name. For example, six names give Next(0, 5), which
                     // yields 0 to 4. The cast treats the index as the enum value.
-                    int randInt = rand.Next(0, EnumEx.GetNames(typeof(NoteColour)).Length - 1);
-                    defColour = (NoteColour)randInt;
+                    defColour = (NoteColour)rand.Next(0, EnumEx.GetNames(typeof(NoteColour)).Length - 1);
                 }
                 else
                 {
-					int defColourInt = (int)MainForm.DatasetManager.Options["DefaultTheme"];
-					NoteColour nc = (NoteColour)defColourInt;
-                    defColour = nc;
+					defColour = (NoteColour)(int)MainForm.DatasetManager.Options["DefaultTheme"];
                 }
                 SelectedColour = defColour;
                 // A new note counts as changed so that Save reports true even if the user edits

@@ -435,7 +435,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			// colorPicker
 			// 
 			this.colorPicker.AllowFullOpen = false;
-			this.colorPicker.Color = System.Drawing.Color.FromArgb(((System.Byte)(255)), ((System.Byte)(255)), ((System.Byte)(255)));
+			this.colorPicker.Color = System.Drawing.Color.White;
 			this.colorPicker.CustomColors = new int[] {
 														  -16777216,
 														  -16777216,

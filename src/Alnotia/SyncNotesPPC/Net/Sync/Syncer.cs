@@ -28,7 +28,7 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 		public int InitialSync()
 		{
 			XmlDocument doc = GetRequestDocument();
-			Stream s = SyncManager.SendRequest(doc, username, password, "sync.sync");
+			Stream s = SyncManager.SendRequest(doc, username, password, SyncManager.syncPath);
 			return ProcessResponse(s);
 		}
 
