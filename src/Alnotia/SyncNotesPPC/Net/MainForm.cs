@@ -615,7 +615,7 @@ namespace Alnotia.SyncNotesPPC.Net
 				if(dsm.MasterDataSet.Tables["Notes"].Rows.Count != 0)
 				{
 					lblNoNotes.Visible = false;
-					advancedList1.DataSource = (DataView)dsm.GetViewForBinding(sortOrder);
+					advancedList1.DataSource = dsm.GetViewForBinding(sortOrder);
 					advancedList1.Visible = true;
 				}
 				else
@@ -1125,7 +1125,7 @@ namespace Alnotia.SyncNotesPPC.Net
 				if(dsm.MasterDataSet.Tables["Notes"].Rows.Count != 0)
 				{
 					lblNoNotes.Visible = false;
-					advancedList1.DataSource = (DataView)dsm.GetViewForBinding(sortOrder);
+					advancedList1.DataSource = dsm.GetViewForBinding(sortOrder);
 					advancedList1.Visible = true;
 				}
 				else

@@ -35,9 +35,9 @@ namespace Alnotia.SyncNotesPPC.Net
                     return base.ForeColor;
                 }
 
-                NoteColour noteColour = (Alnotia.SyncNotes.Shared.NoteColour)((int)base.CurrentRow["NoteColour"]);
+                NoteColour noteColour = (NoteColour)(int)base.CurrentRow["NoteColour"];
 
-                if (noteColour == Alnotia.SyncNotes.Shared.NoteColour.Custom)
+                if (noteColour == NoteColour.Custom)
                 {
                     int customColour;
 
@@ -73,7 +73,7 @@ namespace Alnotia.SyncNotesPPC.Net
                     return base.BackColor;
                 }
 
-                NoteColour noteColour = (Alnotia.SyncNotes.Shared.NoteColour)((int)base.CurrentRow["NoteColour"]);
+                NoteColour noteColour = (NoteColour)(int)base.CurrentRow["NoteColour"];
 
                 switch (noteColour)
                 {
@@ -165,9 +165,9 @@ namespace Alnotia.SyncNotesPPC.Net
                     return base.ForeColor;
                 }
 
-                NoteColour noteColour = (Alnotia.SyncNotes.Shared.NoteColour)((int)base.CurrentRow["NoteColour"]);
+                NoteColour noteColour = (NoteColour)(int)base.CurrentRow["NoteColour"];
 
-                if (noteColour == Alnotia.SyncNotes.Shared.NoteColour.Custom)
+                if (noteColour == NoteColour.Custom)
                 {
                     int customColour;
 
@@ -199,7 +199,7 @@ namespace Alnotia.SyncNotesPPC.Net
                     return base.BackColor;
                 }
 
-                NoteColour noteColour = (Alnotia.SyncNotes.Shared.NoteColour)((int)base.CurrentRow["NoteColour"]);
+                NoteColour noteColour = (NoteColour)(int)base.CurrentRow["NoteColour"];
 
                 switch (noteColour)
                 {

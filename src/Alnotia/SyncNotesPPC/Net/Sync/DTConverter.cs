@@ -8,7 +8,6 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 	/// </summary>
 	internal class DTConverter
 	{
-		private const string rex = @"^(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})T(?<hour>\d{2}):(?<minute>\d{2}):(?<second>\d{2})\.(?<micros>\d+)[+\-](?<tz>.+)$";
 		private static readonly Regex dateFormat = new Regex(@"^(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})T(?<hour>\d{2}):(?<minute>\d{2}):(?<second>\d{2})\.(?<micros>\d+)[+\-](?<tz>.+)$");
 		/// <summary>
 		/// Returns an xml encoded version of the date time specified

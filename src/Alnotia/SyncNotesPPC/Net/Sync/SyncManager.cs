@@ -291,9 +291,8 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 			// make part of url pass through base64 so we don't have to get bothered by escaped chars
 			string unencoded = "{(" + uname + ")}{(" + pass + ")}{(" + deviceid + ")}";
 			byte[] unencodedBytes = Encoding.Default.GetBytes(unencoded);
-			unencoded = Convert.ToBase64String(unencodedBytes, 0, unencodedBytes.Length);
 
-			return baseSyncUrl + path + "?q=" + unencoded;
+			return baseSyncUrl + path + "?q=" + Convert.ToBase64String(unencodedBytes, 0, unencodedBytes.Length);
 		}
 
 		internal static Stream SendRequest(XmlDocument requestXml, string username, string password, string path) 
@@ -311,8 +310,7 @@ namespace Alnotia.SyncNotesPPC.Net.Sync
 			rs.Flush();
 			rs.Close();
 			WebResponse resp = webRequest.GetResponse();
-			Stream responseStream = resp.GetResponseStream();
-			return responseStream;
+			return resp.GetResponseStream();
 		}
 
 		/// <summary>
