@@ -225,19 +225,19 @@ namespace Alnotia.SyncNotesPPC.Net
 			// mnuSortTitle
 			// 
 			this.mnuSortTitle.Text = "Title";
-			this.mnuSortTitle.Popup+=new EventHandler(mnuSortTitle_Popup);
+			this.mnuSortTitle.Popup+=new EventHandler(mnuSortItem_Popup);
 			this.mnuSortTitle.Click += new System.EventHandler(this.mnuSort_Clicked);
 			// 
 			// mnuSortColour
 			// 
 			this.mnuSortColour.Text = "Colour";
-			this.mnuSortColour.Popup+=new EventHandler(mnuSortTitle_Popup);
+			this.mnuSortColour.Popup+=new EventHandler(mnuSortItem_Popup);
 			this.mnuSortColour.Click += new System.EventHandler(this.mnuSort_Clicked);
 			// 
 			// mnuSortTimestamp
 			// 
 			this.mnuSortTimestamp.Text = "Last updated";
-			this.mnuSortTimestamp.Popup+=new EventHandler(mnuSortTitle_Popup);
+			this.mnuSortTimestamp.Popup+=new EventHandler(mnuSortItem_Popup);
 			this.mnuSortTimestamp.Click += new System.EventHandler(this.mnuSort_Clicked);
 			// 
 			// mnuSaveNotes
@@ -1492,7 +1492,7 @@ namespace Alnotia.SyncNotesPPC.Net
 			CheckSortMenuEnables();
 		}
 
-		private void mnuSortTitle_Popup(object sender, EventArgs e)
+		private void mnuSortItem_Popup(object sender, EventArgs e)
 		{
 			CheckSortMenuEnables();
 		}
