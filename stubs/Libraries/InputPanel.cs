@@ -1,9 +1,9 @@
 // Stand-in for Microsoft.WindowsCE.Forms.InputPanel, the Pocket PC's soft input panel (a
 // device keyboard). There is no such panel on the desktop: this plain stand-in keeps the
-// Enabled state, raises EnabledChanged when it changes and reports the desktop left above it.
+// Enabled state, raises EnabledChanged when it changes and reports the desktop left above it
+// on the 240x320 Pocket PC screen that the forms are laid out for.
 using System;
 using System.Drawing;
-using System.Windows.Forms;
 
 namespace Microsoft.WindowsCE.Forms
 {
@@ -11,6 +11,8 @@ namespace Microsoft.WindowsCE.Forms
 	{
 		/// <summary>Height of the device's soft keyboard.</summary>
 		private const int PanelHeight = 80;
+		/// <summary>The device's screen below its 26-pixel title bar.</summary>
+		private static readonly Rectangle Desktop = new Rectangle(0, 26, 240, 320 - 26);
 		private bool enabled;
 
 		public event EventHandler EnabledChanged;
@@ -36,7 +38,7 @@ namespace Microsoft.WindowsCE.Forms
 		{
 			get
 			{
-				Rectangle area = Screen.PrimaryScreen.WorkingArea;
+				Rectangle area = Desktop;
 				if (enabled)
 				{
 					area.Height -= PanelHeight;

@@ -167,7 +167,13 @@ namespace OpenNETCF.Windows.Forms
 
 		public System.Windows.Forms.DialogResult ShowDialog()
 		{
-			return dialog.ShowDialog();
+			Color before = dialog.Color;
+			System.Windows.Forms.DialogResult result = dialog.ShowDialog();
+			if (result != System.Windows.Forms.DialogResult.OK)
+			{
+				dialog.Color = before;
+			}
+			return result;
 		}
 	}
 }

@@ -91,8 +91,13 @@ namespace SyncNotes.Tests
 		{
 			DatasetManager d = App.Seed("a@b.example", "one");
 			d.Options["SyncOnStartup"] = true;
+			d.Options["AutoSync"] = true;
+			d.Options["SyncFrequencyInMinutes"] = 15;
 			d.Save();
 			MainForm main = App.Start();
+			Timer syncTimer = App.Get<Timer>(main, "syncTimer");
+			Assert.True(syncTimer.Enabled);
+			Assert.Equal(15 * 60 * 1000, syncTimer.Interval);
 			NotesServiceProcess.Wait(main);
 			Assert.Equal((int)SyncStates.Synced, Note("one")["State"]);
 			MainForm.DatasetManager.AddNewNote("two", "", NoteColour.Red);

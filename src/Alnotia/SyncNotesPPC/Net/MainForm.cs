@@ -1111,17 +1111,14 @@ namespace Alnotia.SyncNotesPPC.Net
 					DialogResult result = options.ShowDialog();
 					Cursor.Current = Cursors.WaitCursor;
 					
-					if(result==DialogResult.OK)
-					{
-						this.syncTimer.Enabled = false;
-						this.syncTimer.Interval = Convert.ToInt32(TimeSpan.FromMinutes(Convert.ToDouble(dsm.Options["SyncFrequencyInMinutes"])).TotalMilliseconds);
-						this.syncTimer.Enabled=Convert.ToBoolean(dsm.Options["AutoSync"]);
-					}
-					else
+					if(result!=DialogResult.OK)
 					{
 						return;
 					}
 				}
+				this.syncTimer.Enabled = false;
+				this.syncTimer.Interval = Convert.ToInt32(TimeSpan.FromMinutes(Convert.ToDouble(dsm.Options["SyncFrequencyInMinutes"])).TotalMilliseconds);
+				this.syncTimer.Enabled=Convert.ToBoolean(dsm.Options["AutoSync"]);
 				if(dsm.MasterDataSet.Tables["Notes"].Rows.Count != 0)
 				{
 					lblNoNotes.Visible = false;
