@@ -156,7 +156,13 @@ namespace OpenNETCF.Windows.Forms
 		public Color Color
 		{
 			get { return dialog.Color; }
-			set { dialog.Color = value; }
+			set
+			{
+				// Mono's dialog ignores a colour equal to the one it was last given, even after a
+				// swatch was clicked, so it is cleared first.
+				dialog.Color = Color.Empty;
+				dialog.Color = value;
+			}
 		}
 
 		public int[] CustomColors
@@ -171,7 +177,7 @@ namespace OpenNETCF.Windows.Forms
 			System.Windows.Forms.DialogResult result = dialog.ShowDialog();
 			if (result != System.Windows.Forms.DialogResult.OK)
 			{
-				dialog.Color = before;
+				Color = before;
 			}
 			return result;
 		}
